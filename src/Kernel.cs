@@ -59,7 +59,7 @@ public static class Kernel
             .Enrich.With<SourceContextEnricher>() // Add the custom source context enricher
             .CreateLogger();
 
-        // Prints the error file path, not the debug one.
-        Serilog.Log.Logger.Debug("Writing logs to {Config}", config["Serilog:WriteTo:2:Args:configureLogger:WriteTo:0:Args:path"]);
+        // Prints the debug file path, which takes every event.
+        Serilog.Log.Logger.Debug("Writing logs to {Config}", config["Serilog:WriteTo:1:Args:configureLogger:WriteTo:0:Args:path"]);
     }
 }

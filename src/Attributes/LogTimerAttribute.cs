@@ -19,7 +19,7 @@ namespace Obrolia.Tools.Log.Attributes
         {
             // Ninject matches ConstructorArgument by parameter name, so the value reaches only a
             // parameter named timerName; an unset TimerName passes null.
-            return request.Kernel.Get<TimerInterceptor>(new ConstructorArgument(paramName: "timerName", value: TimerName));
+            return request.Kernel.Get<TimerInterceptor>(new ConstructorArgument(name: "timerName", value: TimerName));
         }
     }
 }

@@ -11,7 +11,7 @@ using System.Diagnostics;
 /// Times intercepted calls and, when the outermost one ends, prints each method's last duration as
 /// a share of that outermost call.
 /// </summary>
-public class TimerInterceptor : IInterceptor
+public class TimerInterceptor : IInterceptor, Ninject.Extensions.Interception.IInterceptor
 {
     // Ces variables devraient être statiques pour persister tout au long de l'exécution du processus
     // cela permet de compter les appels des fonctions dans le cas de fonctions qui s'appellent entre elles
@@ -23,9 +23,14 @@ public class TimerInterceptor : IInterceptor
     /// </summary>
     private static readonly Dictionary<string, TimeSpan> _methodTimings = new Dictionary<string, TimeSpan>();
 
-    private long TrackedTime = 0;
+    private double TrackedTime = 0;
 
     private readonly ILogger _logger;
+
+    /// <summary>
+    /// Names the timer in place of Class.Method when set.
+    /// </summary>
+    private readonly string _timerName;
 
     public TimerInterceptor(ILogger logger)
     {
@@ -36,6 +41,14 @@ public class TimerInterceptor : IInterceptor
 
         _logger = logger.ForContext<TimerInterceptor>();
         _logger.Debug("TimerInterceptor instantiated with _logger.");
+    }
+
+    /// <summary>
+    /// Used by LogTimerAttribute through Ninject, which has no binding for ILogger.
+    /// </summary>
+    public TimerInterceptor(string timerName) : this(Serilog.Log.Logger)
+    {
+        _timerName = timerName;
     }
 
     public void Intercept(IInvocation invocation)
@@ -57,9 +70,26 @@ public class TimerInterceptor : IInterceptor
         }
     }
 
+    public void Intercept(Ninject.Extensions.Interception.IInvocation invocation)
+    {
+        var className = invocation.Request.Target.GetType().Name;
+        var methodName = invocation.Request.Method.Name;
+
+        StartLogExecution(className, methodName, out var timerName, out var stopwatch);
+
+        try
+        {
+            invocation.Proceed();
+        }
+        finally
+        {
+            StopLogExecution(timerName, stopwatch);
+        }
+    }
+
     private void StartLogExecution(string className, string methodName, out string timerName, out Stopwatch stopwatch)
     {
-        timerName = $"{className}.{methodName}";
+        timerName = _timerName ?? $"{className}.{methodName}";
         stopwatch = Stopwatch.StartNew();
         _stopwatches.Push(stopwatch);
         _logger.Debug("Intercepting: {MethodName}", timerName);
@@ -75,13 +105,11 @@ public class TimerInterceptor : IInterceptor
         // An empty stack means the outermost intercepted call just finished.
         if (_stopwatches.Count == 0)
         {
-            var mainCallTime = stopwatch.ElapsedMilliseconds;
+            var mainCallTime = stopwatch.Elapsed.TotalMilliseconds;
             Console.WriteLine("-------------------------- Full Timing Report --------------------------");
 
             foreach (var entry in _methodTimings)
             {
-                // If mainCallTime is 0 the division yields NaN or infinity, and the int cast gives
-                // an undefined-looking number.
                 var percent = (int)Math.Round(100.0 * entry.Value.TotalMilliseconds / mainCallTime);
 
                 // An entry rounding to 100% is treated as the outermost call. With main 200ms and
@@ -90,7 +118,7 @@ public class TimerInterceptor : IInterceptor
                 if (percent != 100)
                 {
                     Console.WriteLine($"{entry.Key} : {entry.Value.TotalMilliseconds}ms - ~{percent}%");
-                    TrackedTime += (long)entry.Value.TotalMilliseconds;
+                    TrackedTime += entry.Value.TotalMilliseconds;
                 }
                 else
                 {
