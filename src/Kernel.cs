@@ -12,6 +12,7 @@ namespace Obrolia.Tools.Log;
 public static class Kernel
 {
     private static IKernel _kernel;
+    private static readonly object _kernelLock = new object();
     /// <summary>
     /// Assure toi d'initialiser un logger seul en premier au temps de compilation via Log.Logger = new LoggerConfiguration(). etc.. 
     /// </summary>
@@ -19,17 +20,19 @@ public static class Kernel
     {
         get
         {
-            // The null check has no lock, so two threads reaching it first may each build a
-            // kernel.
-            if (_kernel == null)
+            // Locked, so two threads reaching it first share one kernel.
+            lock (_kernelLock)
             {
-                Console.WriteLine("Creating new Ninject kernel...");
-                _kernel = new StandardKernel(
-                    new NinjectSettings { LoadExtensions = false },
-                    new Ninject.Extensions.Interception.DynamicProxyModule()
-                );
+                if (_kernel == null)
+                {
+                    Console.WriteLine("Creating new Ninject kernel...");
+                    _kernel = new StandardKernel(
+                        new NinjectSettings { LoadExtensions = false },
+                        new Ninject.Extensions.Interception.DynamicProxyModule()
+                    );
+                }
+                return _kernel;
             }
-            return _kernel;
         }
     }
 

@@ -26,7 +26,10 @@ public sealed class Capture : ILogEventSink, IDisposable
 
     public string[] ConsoleLines => _console.ToString().Split(Environment.NewLine);
 
-    public void Emit(LogEvent logEvent) => Events.Add(logEvent);
+    public void Emit(LogEvent logEvent)
+    {
+        lock (Events) Events.Add(logEvent);
+    }
 
     public void Dispose()
     {

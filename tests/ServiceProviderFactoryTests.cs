@@ -37,6 +37,22 @@ public class ServiceProviderFactoryTests
         Assert.Contains(report, l => l.StartsWith("Total execution time of Clock.Hour : "));
         Assert.Equal(2, report.Count(l => l.StartsWith("Untracked time within execution : ")));
     }
+
+    [Fact]
+    public void ConcurrentCallsEachGetTheirOwnReport()
+    {
+        using var capture = new Capture();
+        var services = new ServiceCollection().AddSingleton<ProxyGenerator>().AddSingleton<Rendezvous>();
+        var rendezvous = new CustomServiceProviderFactory().CreateServiceProvider(services).GetRequiredService<Rendezvous>();
+
+        var threads = new[] { new Thread(rendezvous.Meet), new Thread(rendezvous.Meet) };
+        foreach (var thread in threads) thread.Start();
+        foreach (var thread in threads) thread.Join();
+
+        var report = capture.ConsoleLines;
+        Assert.Equal(2, report.Count(l => l.Contains("Full Timing Report")));
+        Assert.Equal(2, report.Count(l => l.StartsWith("Total execution time of Rendezvous.Meet : ")));
+    }
 }
 
 public interface IGreeter
@@ -53,7 +69,22 @@ public class Greeter : IGreeter
 [Log]
 public class Clock
 {
-    public virtual int Hour() => 12;
+    private readonly Plain _plain;
+
+    public Clock(Plain plain) => _plain = plain;
+
+    public virtual int Hour() => 11 + _plain.Count();
+}
+
+/// <summary>
+/// Holds both calling threads inside Meet at once.
+/// </summary>
+[Log]
+public class Rendezvous
+{
+    private readonly Barrier _barrier = new Barrier(2);
+
+    public virtual void Meet() => _barrier.SignalAndWait();
 }
 
 public class Plain

@@ -38,8 +38,11 @@ public class CustomServiceProvider : ICustomServiceProvider
             }
             else
             {
-                // Create a proxy for non-interface types by making use of inheritance
-                return _proxyGenerator.CreateClassProxyWithTarget(serviceType, service, interceptors.ToArray());
+                // Create a proxy for non-interface types by making use of inheritance; its base
+                // constructor, the one with the fewest parameters, takes them from the container.
+                var constructor = serviceType.GetConstructors().OrderBy(c => c.GetParameters().Length).FirstOrDefault();
+                var arguments = constructor?.GetParameters().Select(p => _innerServiceProvider.GetService(p.ParameterType)).ToArray();
+                return _proxyGenerator.CreateClassProxyWithTarget(serviceType, service, arguments, interceptors.ToArray());
             }
         }
 

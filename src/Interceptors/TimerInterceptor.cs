@@ -16,14 +16,18 @@ public class TimerInterceptor : IInterceptor, Ninject.Extensions.Interception.II
     // Ces variables devraient être statiques pour persister tout au long de l'exécution du processus
     // cela permet de compter les appels des fonctions dans le cas de fonctions qui s'appellent entre elles
     // pour calculer le temps d'execution hors overhead de l'intermédiaire + orchestrateur 
-    private static readonly Stack<Stopwatch> _stopwatches = new Stack<Stopwatch>();
+    // Each thread keeps its own, so concurrent calls neither mix their nesting nor share a report.
+    [ThreadStatic]
+    private static Stack<Stopwatch> _stopwatches;
     /// <summary>
     /// Keyed by Class.Method, so a method called twice in one outer call keeps only its latest
     /// duration.
     /// </summary>
-    private static readonly Dictionary<string, TimeSpan> _methodTimings = new Dictionary<string, TimeSpan>();
+    [ThreadStatic]
+    private static Dictionary<string, TimeSpan> _methodTimings;
 
-    private double TrackedTime = 0;
+    [ThreadStatic]
+    private static double TrackedTime;
 
     private readonly ILogger _logger;
 
@@ -91,6 +95,8 @@ public class TimerInterceptor : IInterceptor, Ninject.Extensions.Interception.II
     {
         timerName = _timerName ?? $"{className}.{methodName}";
         stopwatch = Stopwatch.StartNew();
+        _stopwatches ??= new Stack<Stopwatch>();
+        _methodTimings ??= new Dictionary<string, TimeSpan>();
         _stopwatches.Push(stopwatch);
         _logger.Debug("Intercepting: {MethodName}", timerName);
     }
