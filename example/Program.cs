@@ -13,7 +13,7 @@ using Obrolia.Tools.Log.Interceptors;
 namespace Obrolia.Example;
 
 /// <summary>
-/// Uses each job of the library once; the logs go to logs/ under the working directory.
+/// Uses each feature of the library once; the logs go to logs/ under the working directory.
 /// </summary>
 public static class Program
 {
